@@ -51,6 +51,8 @@ namespace RandomForge
         //  统一配置文件
         // ═══════════════════════════════════════════════
         private static readonly string ConfigPath = Path.Combine(TShock.SavePath, "RandomForge.json");
+        // 列表用文件里的值替换默认值（否则默认的黑名单会在每次读取时被追加一遍）
+        private static readonly JsonSerializerSettings ReadSettings = new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace };
 
         // ═══════════════════════════════════════════════
         //  生命周期
@@ -138,7 +140,7 @@ namespace RandomForge
             {
                 try
                 {
-                    var cfg = JsonConvert.DeserializeObject<RandomForgeConfig>(File.ReadAllText(ConfigPath));
+                    var cfg = JsonConvert.DeserializeObject<RandomForgeConfig>(File.ReadAllText(ConfigPath), ReadSettings);
                     if (cfg?.Mayhem != null) MayhemConfig = cfg.Mayhem;
                     if (cfg?.Mancer != null) MancerConfig = cfg.Mancer;
                     if (cfg?.Gift != null) GiftConfig = cfg.Gift;
@@ -172,17 +174,17 @@ namespace RandomForge
             Console.WriteLine("[RandomForge] 检测到旧版拆分配置，正在合并迁移到 RandomForge.json …");
             if (File.Exists(oldMayhem))
             {
-                try { MayhemConfig = JsonConvert.DeserializeObject<RandomMayhem.RandomMayhemConfig>(File.ReadAllText(oldMayhem)) ?? MayhemConfig; }
+                try { MayhemConfig = JsonConvert.DeserializeObject<RandomMayhem.RandomMayhemConfig>(File.ReadAllText(oldMayhem), ReadSettings) ?? MayhemConfig; }
                 catch { Console.WriteLine("[RandomForge] RandomMayhem.json 迁移失败，保留默认。"); }
             }
             if (File.Exists(oldMancer))
             {
-                try { MancerConfig = JsonConvert.DeserializeObject<RandomMancer.RandomMancerConfig>(File.ReadAllText(oldMancer)) ?? MancerConfig; }
+                try { MancerConfig = JsonConvert.DeserializeObject<RandomMancer.RandomMancerConfig>(File.ReadAllText(oldMancer), ReadSettings) ?? MancerConfig; }
                 catch { Console.WriteLine("[RandomForge] RandomMancer.json 迁移失败，保留默认。"); }
             }
             if (File.Exists(oldGift))
             {
-                try { GiftConfig = JsonConvert.DeserializeObject<RandomGiftPlugin.PluginConfig>(File.ReadAllText(oldGift)) ?? GiftConfig; }
+                try { GiftConfig = JsonConvert.DeserializeObject<RandomGiftPlugin.PluginConfig>(File.ReadAllText(oldGift), ReadSettings) ?? GiftConfig; }
                 catch { Console.WriteLine("[RandomForge] 随机礼物.json 迁移失败，保留默认。"); }
             }
             SaveConfig();
@@ -564,7 +566,7 @@ namespace RandomForge
                 int ty = (int)(player.TPlayer.Center.Y / 16);
                 int wx = tx + (int)(Math.Cos(angle) * dist);
                 int wy = ty + (int)(Math.Sin(angle) * dist);
-                int npcIdx = NPC.NewNPC(new EntitySource_SpawnNPC(), wx, wy, npcId);
+                int npcIdx = NPC.NewNPC(new EntitySource_SpawnNPC(), wx * 16, wy * 16, npcId);
                 if (npcIdx >= 0 && npcIdx < Main.npc.Length) { Main.npc[npcIdx].target = player.Index; spawned++; }
             }
             if (spawned > 0 && MayhemConfig.Message.EventHint)
