@@ -58,6 +58,29 @@ namespace RandomForge.Tests
 
         protected void Type(string line) => Commands.HandleCommand(Ply, line);
 
+        /// <summary>服务器更新 count 次，玩家走动或站立。</summary>
+        protected void Tick(bool moving, int count = 1)
+        {
+            Me.velocity = new Vector2(moving ? 3f : 0f, 0f);
+            for (int i = 0; i < count; i++) Game.Update();
+        }
+
+        /// <summary>只留名为 name 的权重（为 1），其余为 0。</summary>
+        protected static T Only<T>(string name) where T : new()
+        {
+            var weights = new T();
+            foreach (var property in typeof(T).GetProperties()) property.SetValue(weights, property.Name == name ? 1 : 0);
+            return weights;
+        }
+
+        /// <summary>走动的玩家每次更新必定遇到 kind 类事件。</summary>
+        protected static void Certain(RandomForgeConfig config, string kind)
+        {
+            config.Mayhem.Probability.GlobalChancePercent = 100;
+            config.Mayhem.Probability.CooldownSeconds = 0;
+            config.Mayhem.Probability.Weights = Only<RandomMayhem.EventWeights>(kind);
+        }
+
         public void Dispose()
         {
             Plugin?.Dispose();
