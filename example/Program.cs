@@ -38,7 +38,6 @@ while ((line = Console.ReadLine()) != null)
     var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
     if (words.Length == 0) continue;
     int n = words.Length > 1 && int.TryParse(words[1], out int v) ? v : 1;
-    int before = Main.item.Count(i => i.active);
     switch (words[0])
     {
         case "quit":
@@ -59,13 +58,13 @@ while ((line = Console.ReadLine()) != null)
             break;
         case "dig":
             int tx = int.Parse(words[1]), ty = int.Parse(words[2]);
-            WorldGen.KillTile(tx, ty);
-            Console.WriteLine($"破坏物块 ({tx}, {ty})：{(Main.tile[tx, ty].active() ? "仍在" : "已消失")}；掉落：{List(Main.item.Skip(before).Where(i => i.active))}");
+            string tileDrops = DropsOf(() => WorldGen.KillTile(tx, ty));
+            Console.WriteLine($"破坏物块 ({tx}, {ty})：{(Main.tile[tx, ty].active() ? "仍在" : "已消失")}；掉落：{tileDrops}");
             break;
         case "kill":
             var npc = Main.npc[NPC.NewNPC(null, (int)me.Center.X + 48, (int)me.Center.Y, n)];
-            npc.Kill();
-            Console.WriteLine($"生物 {n}{(npc.boss ? "（Boss）" : "")} 死亡；掉落：{List(Main.item.Skip(before).Where(i => i.active))}");
+            string npcDrops = DropsOf(npc.Kill);
+            Console.WriteLine($"生物 {n}{(npc.boss ? "（Boss）" : "")} 死亡；掉落：{npcDrops}");
             break;
         case "open":
             GetDataHandlers.OnChestOpen(ply, chest.x, chest.y);
@@ -104,6 +103,14 @@ static string List(IEnumerable<Item> items)
 {
     var text = string.Join("，", items.Where(i => i.type > 0).Select(i => $"{Name(i.type)} x{i.stack}{(i.prefix > 0 ? $" 修饰词{i.prefix}" : "")}"));
     return text.Length > 0 ? text : "（无）";
+}
+
+// 物品不会被捡起，新掉落的物品总排在已有物品之后
+static string DropsOf(Action action)
+{
+    int before = Main.item.Count(i => i.active);
+    action();
+    return List(Main.item.Skip(before).Where(i => i.active));
 }
 
 static string Pos(Entity e) => $"({(int)(e.Center.X / 16)}, {(int)(e.Center.Y / 16)})";

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.Threading;
 using Terraria;
 using TShockAPI;
@@ -99,7 +100,7 @@ namespace RandomForge.Tests
             Assert.Equal(2290, sonar);
             Assert.Equal(2290, Me.inventory[0].type);
             Assert.Equal(0, Main.chest[0].item[0].type);
-            Assert.Equal(2, Main.item.Length - Array.FindAll(Main.item, i => !i.active).Length);
+            Assert.Equal(2, Main.item.Count(i => i.active));
         }
     }
 }
