@@ -57,6 +57,7 @@ namespace Terraria
             sandstormHappening = false; sandstormTime = 0;
             WorldGen.meteorShower = false;
             MainThreadActions.Clear();
+            NetMessage.Sent.Clear();
         }
 
         internal static T[] New<T>(int count) where T : new()
@@ -319,10 +320,13 @@ namespace Terraria
         }
     }
 
-    /// <summary>替身里没有客户端连接，什么也不发送。</summary>
+    /// <summary>替身里没有客户端连接：数据包不发出去，只按顺序记在 Sent 里（类型、接收者、number、number2、number3）。</summary>
     public static class NetMessage
     {
-        public static void SendData(int msgType, int remoteClient = -1, int ignoreClient = -1, NetworkText text = null, int number = 0, float number2 = 0f, float number3 = 0f, float number4 = 0f, int number5 = 0) { }
+        public static readonly List<(int msgType, int remoteClient, int number, float number2, float number3)> Sent = new List<(int, int, int, float, float)>();
+
+        public static void SendData(int msgType, int remoteClient = -1, int ignoreClient = -1, NetworkText text = null, int number = 0, float number2 = 0f, float number3 = 0f, float number4 = 0f, int number5 = 0)
+            => Sent.Add((msgType, remoteClient, number, number2, number3));
         public static void SendTileSquare(int whoAmi, int tileX, int tileY, int xSize = 1) { }
     }
 }

@@ -124,6 +124,7 @@ namespace RandomForge.Tests
                 Assert.Contains($"{Me.statLife}/{Me.statLifeMax}/{Me.statMana}/{Me.statManaMax}", states.Split('|'));
             }
             foreach (string message in messages.Split('|')) Assert.Contains(message, Output.ToString());
+            Assert.Contains(NetMessage.Sent, sent => sent.msgType == (kind.EndsWith("Mana") ? 42 : 16) && sent.number == 0);
         }
 
         [Fact]
@@ -160,6 +161,7 @@ namespace RandomForge.Tests
             Assert.NotEmpty(slots);
             Assert.All(slots, i => Assert.True(Main.debuff[Me.buffType[i]]));
             Assert.All(slots, i => Assert.Equal(30 * 60, Me.buffTime[i]));
+            Assert.All(slots, i => Assert.Contains((55, 0, 0, (float)Me.buffType[i], 30f * 60), NetMessage.Sent));
         }
 
         [Theory]

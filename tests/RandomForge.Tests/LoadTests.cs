@@ -41,6 +41,7 @@ namespace RandomForge.Tests
 
             Assert.Contains("配置读取失败", Output.ToString());
             Assert.Equal(5, (int)SavedConfig()["随机礼物"]["间隔分钟"]);
+            Assert.Equal("{ 这不是 JSON", File.ReadAllText(ConfigFile + ".bak"));
         }
     }
 }

@@ -148,7 +148,8 @@ namespace RandomForge
                 catch (Exception ex)
                 {
                     Console.WriteLine("[RandomForge] 配置读取失败，使用默认配置：" + ex.Message);
-                    SaveConfig();
+                    try { File.Copy(ConfigPath, ConfigPath + ".bak", true); SaveConfig(); Console.WriteLine("[RandomForge] 原配置已备份为 RandomForge.json.bak。"); }
+                    catch { Console.WriteLine("[RandomForge] 原配置备份失败，原文件保留不覆盖。"); }
                 }
             }
             else
@@ -703,7 +704,7 @@ namespace RandomForge
                 p.TPlayer.statMana = Math.Max(0, p.TPlayer.statMana - change);
                 p.SendInfoMessage($"🔵 你失去了 {change} 点魔力！");
             }
-            SyncLife(p);
+            NetMessage.SendData(42, -1, -1, Terraria.Localization.NetworkText.Empty, p.Index);
         }
 
         private int _maxHp = 500;
@@ -732,7 +733,7 @@ namespace RandomForge
             p.TPlayer.statManaMax = newMp;
             if (p.TPlayer.statMana > newMp) p.TPlayer.statMana = newMp;
             p.SendInfoMessage($"💙 你的魔力上限变成了 {newMp}！");
-            SyncLife(p);
+            NetMessage.SendData(42, -1, -1, Terraria.Localization.NetworkText.Empty, p.Index);
         }
 
         // ═══════════════════════════════════════════════
@@ -777,7 +778,7 @@ namespace RandomForge
                 else if (!tryBuff && cfg.AllowDebuff && _debuffIds.Count > 0) buffId = RandFrom(_debuffIds);
                 else if (cfg.AllowBuff && _buffIds.Count > 0) buffId = RandFrom(_buffIds);
                 else if (cfg.AllowDebuff && _debuffIds.Count > 0) buffId = RandFrom(_debuffIds);
-                if (buffId > 0) player.TPlayer.AddBuff(buffId, durationTicks, false);
+                if (buffId > 0) { player.TPlayer.AddBuff(buffId, durationTicks, false); NetMessage.SendData(55, player.Index, -1, Terraria.Localization.NetworkText.Empty, player.Index, buffId, durationTicks); }
             }
             if (count > 0 && MayhemConfig.Message.EventHint)
                 player.SendInfoMessage($"🌟 你获得了 {count} 个随机增益/减益效果！");
