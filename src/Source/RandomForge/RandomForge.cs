@@ -547,6 +547,11 @@ namespace RandomForge
             NetMessage.SendData(16, -1, -1, Terraria.Localization.NetworkText.Empty, p.Index);
         }
 
+        private void SyncMana(TSPlayer p)
+        {
+            NetMessage.SendData(42, -1, -1, Terraria.Localization.NetworkText.Empty, p.Index);
+        }
+
         private void Broadcast(string msg) { TSPlayer.All.SendInfoMessage(msg); }
 
         // ═══════════════════════════════════════════════
@@ -704,7 +709,7 @@ namespace RandomForge
                 p.TPlayer.statMana = Math.Max(0, p.TPlayer.statMana - change);
                 p.SendInfoMessage($"🔵 你失去了 {change} 点魔力！");
             }
-            NetMessage.SendData(42, -1, -1, Terraria.Localization.NetworkText.Empty, p.Index);
+            SyncMana(p);
         }
 
         private int _maxHp = 500;
@@ -733,7 +738,7 @@ namespace RandomForge
             p.TPlayer.statManaMax = newMp;
             if (p.TPlayer.statMana > newMp) p.TPlayer.statMana = newMp;
             p.SendInfoMessage($"💙 你的魔力上限变成了 {newMp}！");
-            NetMessage.SendData(42, -1, -1, Terraria.Localization.NetworkText.Empty, p.Index);
+            SyncMana(p);
         }
 
         // ═══════════════════════════════════════════════
