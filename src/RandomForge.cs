@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.IO;
 using System.Reflection;
 using Newtonsoft.Json;
@@ -44,8 +43,8 @@ namespace RandomForge
         public static RandomForge Instance { get; private set; }
 
         /// <summary>统一配置：RandomForge.json 内含三段（Mayhem/Mancer/Gift）。</summary>
-        public RandomMayhem.RandomMayhemConfig MayhemConfig { get; private set; }
-        public RandomMancer.RandomMancerConfig MancerConfig { get; private set; }
+        public RandomMayhemConfig MayhemConfig { get; private set; }
+        public RandomMancerConfig MancerConfig { get; private set; }
 
         // ═══════════════════════════════════════════════
         //  统一配置文件
@@ -132,8 +131,8 @@ namespace RandomForge
 
         private void LoadConfig()
         {
-            MayhemConfig = new RandomMayhem.RandomMayhemConfig();
-            MancerConfig = new RandomMancer.RandomMancerConfig();
+            MayhemConfig = new RandomMayhemConfig();
+            MancerConfig = new RandomMancerConfig();
             GiftConfig = new RandomGiftPlugin.PluginConfig();
 
             if (File.Exists(ConfigPath))
@@ -175,12 +174,12 @@ namespace RandomForge
             Console.WriteLine("[RandomForge] 检测到旧版拆分配置，正在合并迁移到 RandomForge.json …");
             if (File.Exists(oldMayhem))
             {
-                try { MayhemConfig = JsonConvert.DeserializeObject<RandomMayhem.RandomMayhemConfig>(File.ReadAllText(oldMayhem), ReadSettings) ?? MayhemConfig; }
+                try { MayhemConfig = JsonConvert.DeserializeObject<RandomMayhemConfig>(File.ReadAllText(oldMayhem), ReadSettings) ?? MayhemConfig; }
                 catch { Console.WriteLine("[RandomForge] RandomMayhem.json 迁移失败，保留默认。"); }
             }
             if (File.Exists(oldMancer))
             {
-                try { MancerConfig = JsonConvert.DeserializeObject<RandomMancer.RandomMancerConfig>(File.ReadAllText(oldMancer), ReadSettings) ?? MancerConfig; }
+                try { MancerConfig = JsonConvert.DeserializeObject<RandomMancerConfig>(File.ReadAllText(oldMancer), ReadSettings) ?? MancerConfig; }
                 catch { Console.WriteLine("[RandomForge] RandomMancer.json 迁移失败，保留默认。"); }
             }
             if (File.Exists(oldGift))
@@ -230,18 +229,18 @@ namespace RandomForge
             Console.WriteLine($"[RandomForge] 随机事件权重已构建：已启用 {_weightedEvents.Length} 类事件，总权重 {_totalWeight}。");
 
             _itemSubEvents = BuildSubArray<ItemSubWeights>(MayhemConfig.Item.SubWeights,
-                (MayhemConfig.Item.SubWeights.Give, (Action<TSPlayer>)ItemGive, MayhemConfig.Item.AllowGive),
-                (MayhemConfig.Item.SubWeights.Reduce, (Action<TSPlayer>)ItemReduce, MayhemConfig.Item.AllowReduce),
-                (MayhemConfig.Item.SubWeights.ChangeStack, (Action<TSPlayer>)ItemChangeStack, MayhemConfig.Item.AllowChangeStack),
-                (MayhemConfig.Item.SubWeights.ChangeId, (Action<TSPlayer>)ItemChangeId, MayhemConfig.Item.AllowChangeId),
-                (MayhemConfig.Item.SubWeights.RandomPrefix, (Action<TSPlayer>)ItemRandomPrefix, MayhemConfig.Item.AllowRandomPrefix));
+                (MayhemConfig.Item.SubWeights.Give, ItemGive, MayhemConfig.Item.AllowGive),
+                (MayhemConfig.Item.SubWeights.Reduce, ItemReduce, MayhemConfig.Item.AllowReduce),
+                (MayhemConfig.Item.SubWeights.ChangeStack, ItemChangeStack, MayhemConfig.Item.AllowChangeStack),
+                (MayhemConfig.Item.SubWeights.ChangeId, ItemChangeId, MayhemConfig.Item.AllowChangeId),
+                (MayhemConfig.Item.SubWeights.RandomPrefix, ItemRandomPrefix, MayhemConfig.Item.AllowRandomPrefix));
             _itemSubTotal = SumWeights(_itemSubEvents);
 
             _hmSubEvents = BuildSubArray<HealthManaSubWeights>(MayhemConfig.HealthMana.SubWeights,
-                (MayhemConfig.HealthMana.SubWeights.CurrentHealth, (Action<TSPlayer>)HmCurrentHealth, MayhemConfig.HealthMana.AllowCurrentHealth),
-                (MayhemConfig.HealthMana.SubWeights.CurrentMana, (Action<TSPlayer>)HmCurrentMana, MayhemConfig.HealthMana.AllowCurrentMana),
-                (MayhemConfig.HealthMana.SubWeights.MaxHealth, (Action<TSPlayer>)HmMaxHealth, MayhemConfig.HealthMana.AllowMaxHealth),
-                (MayhemConfig.HealthMana.SubWeights.MaxMana, (Action<TSPlayer>)HmMaxMana, MayhemConfig.HealthMana.AllowMaxMana));
+                (MayhemConfig.HealthMana.SubWeights.CurrentHealth, HmCurrentHealth, MayhemConfig.HealthMana.AllowCurrentHealth),
+                (MayhemConfig.HealthMana.SubWeights.CurrentMana, HmCurrentMana, MayhemConfig.HealthMana.AllowCurrentMana),
+                (MayhemConfig.HealthMana.SubWeights.MaxHealth, HmMaxHealth, MayhemConfig.HealthMana.AllowMaxHealth),
+                (MayhemConfig.HealthMana.SubWeights.MaxMana, HmMaxMana, MayhemConfig.HealthMana.AllowMaxMana));
             _hmSubTotal = SumWeights(_hmSubEvents);
 
             _tileSubEvents = BuildTileSubArray<TileSubWeights>(MayhemConfig.Tile.SubWeights,
@@ -251,12 +250,12 @@ namespace RandomForge
             _tileSubTotal = SumWeights(_tileSubEvents);
 
             _disasterSubEvents = BuildSubArray<DisasterSubWeights>(MayhemConfig.Disaster.SubWeights,
-                (MayhemConfig.Disaster.SubWeights.MeteorShower, (Action<TSPlayer>)DisasterMeteorShower, MayhemConfig.Disaster.Enabled),
-                (MayhemConfig.Disaster.SubWeights.MeteorDrop, (Action<TSPlayer>)DisasterMeteorDrop, MayhemConfig.Disaster.Enabled),
-                (MayhemConfig.Disaster.SubWeights.BoulderRain, (Action<TSPlayer>)DisasterBoulderRain, MayhemConfig.Disaster.Enabled),
-                (MayhemConfig.Disaster.SubWeights.HeavyRain, (Action<TSPlayer>)DisasterHeavyRain, MayhemConfig.Disaster.Enabled),
-                (MayhemConfig.Disaster.SubWeights.Blizzard, (Action<TSPlayer>)DisasterBlizzard, MayhemConfig.Disaster.Enabled),
-                (MayhemConfig.Disaster.SubWeights.Sandstorm, (Action<TSPlayer>)DisasterSandstorm, MayhemConfig.Disaster.Enabled));
+                (MayhemConfig.Disaster.SubWeights.MeteorShower, DisasterMeteorShower, MayhemConfig.Disaster.Enabled),
+                (MayhemConfig.Disaster.SubWeights.MeteorDrop, DisasterMeteorDrop, MayhemConfig.Disaster.Enabled),
+                (MayhemConfig.Disaster.SubWeights.BoulderRain, DisasterBoulderRain, MayhemConfig.Disaster.Enabled),
+                (MayhemConfig.Disaster.SubWeights.HeavyRain, DisasterHeavyRain, MayhemConfig.Disaster.Enabled),
+                (MayhemConfig.Disaster.SubWeights.Blizzard, DisasterBlizzard, MayhemConfig.Disaster.Enabled),
+                (MayhemConfig.Disaster.SubWeights.Sandstorm, DisasterSandstorm, MayhemConfig.Disaster.Enabled));
             _disasterSubTotal = SumWeights(_disasterSubEvents);
         }
 
@@ -579,7 +578,7 @@ namespace RandomForge
                 player.SendInfoMessage($"⚠ 有东西在你附近出现了！（{spawned} 个生物）");
         }
 
-        private int PickSpawnId(RandomMayhem.SpawnSection cfg)
+        private int PickSpawnId(SpawnSection cfg)
         {
             double roll = _rand.NextDouble() * 100;
             if (roll < cfg.BossChancePercent && _bossIds.Count > 0) return RandFrom(_bossIds);
@@ -824,7 +823,7 @@ namespace RandomForge
                 player.SendInfoMessage($"🧱 你周围 {changed} 个方块发生了变化！");
         }
 
-        private bool TilePlace(int x, int y, RandomMayhem.TileSection cfg)
+        private bool TilePlace(int x, int y, TileSection cfg)
         {
             var tile = Main.tile[x, y]; if (tile == null) return false;
             if (tile.active()) return false;
@@ -833,7 +832,7 @@ namespace RandomForge
             return false;
         }
 
-        private bool TileRemove(int x, int y, RandomMayhem.TileSection cfg)
+        private bool TileRemove(int x, int y, TileSection cfg)
         {
             var tile = Main.tile[x, y]; if (tile == null || !tile.active()) return false;
             try { WorldGen.KillTile(x, y, false, false, true); if (!Main.tile[x, y].active()) { NetMessage.SendTileSquare(-1, x, y, 1); return true; } } catch { }
@@ -1092,8 +1091,7 @@ namespace RandomForge
             for (int i = 0; i < chest.item.Length; i++)
             {
                 bool shouldReplace = MancerConfig.Chest.ReplaceOriginal
-                    ? true
-                    : _rand.NextDouble() < MancerConfig.Chest.Chance;
+                    || _rand.NextDouble() < MancerConfig.Chest.Chance;
 
                 if (shouldReplace)
                 {
